@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using RalriNia.GatewayAgent.GatewayAgentLIB.Xml;
 using RalriNia.GatewayAgent.Utils;
+using ReturnData = RalriNia.GatewayAgent.GatewayAgentLIB.Xml.ReturnData;
 
 namespace RalriNia.GatewayAgent.GatewayAgentLIB
 {
@@ -156,7 +157,7 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
                 }
 
                 LogClass.GeneralLog.WriteToLog("-->");
-                return new Result(error ? Result.OperationResult.Failure : Result.OperationResult.Success, string.Empty, sbFromClient.ToString(), null);
+                return new Result(error ? Result.OperationResult.Failed : Result.OperationResult.Succeeded, string.Empty, sbFromClient.ToString(), null);
             }
 
             /// <summary>

@@ -4,7 +4,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using RalriNia.GatewayAgent.Utils.LogClass;
+using static RalriNia.GatewayAgent.Utils.LogClass;
 
 namespace RalriNia.GatewayAgent.GatewayAgentLIB.SysaBexs
 {

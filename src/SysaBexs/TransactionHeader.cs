@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 using System;
 using System.IO;
 using System.Text;
-using RalriNia.GatewayAgent.Utils.LogClass;
+using static RalriNia.GatewayAgent.Utils.LogClass;
 using System.Diagnostics.CodeAnalysis;
 
 namespace RalriNia.GatewayAgent.GatewayAgentLIB.SysaBexs

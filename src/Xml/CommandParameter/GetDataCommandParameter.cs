@@ -1,7 +1,7 @@
 using System;
 using System.Xml;
 using RalriNia.GatewayAgent.GatewayAgentLIB.Properties;
-using RalriNia.GatewayAgent.Utils.LogClass;
+using static RalriNia.GatewayAgent.Utils.LogClass;
 
 namespace RalriNia.GatewayAgent.GatewayAgentLIB.Xml.CommandParameter
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using System.Collections.ObjectModel;
-using RalriNia.GatewayAgent.GatewayAgentLIB.Utils;
 using RalriNia.GatewayAgent.Utils;
 using RalriNia.GatewayAgent.GatewayAgentLIB;
 using RalriNia.GatewayAgent.GatewayAgentLIB.Xml;
