@@ -26,16 +26,15 @@ namespace RalriNia.GatewayAgent
             }
 
             MainListener listener = new MainListener();
-            using (ManualResetEvent cancelled = new ManualResetEvent(false))
+            // Not disposed: a second Ctrl+C while the listener stops still sets it.
+            ManualResetEvent cancelled = new ManualResetEvent(false);
+            Console.CancelKeyPress += (sender, e) =>
             {
-                Console.CancelKeyPress += (sender, e) =>
-                {
-                    e.Cancel = true;
-                    cancelled.Set();
-                };
-                listener.StartListenerThread();
-                cancelled.WaitOne();
-            }
+                e.Cancel = true;
+                cancelled.Set();
+            };
+            listener.StartListenerThread();
+            cancelled.WaitOne();
             listener.StopTcpListenerThread();
             listener.Dispose();
             return 0;
