@@ -118,6 +118,11 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
                 }
                 finally
                 {
+                    if (this.client != null)
+                    {
+                        this.client.Close();
+                    }
+
                     GC.Collect();
                     LogClass.GeneralLog.WriteToLog(string.Format("Memory usage after run {0}", GC.GetTotalMemory(true)));
                 }
@@ -312,12 +317,12 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
             this.stop = true;
             try
             {
-                if (this.Listener.Server != null)
+                if (this.Listener != null && this.Listener.Server != null)
                 {
                     this.Listener.Server.Close();
                 }
 
-                this.Listener.Stop();
+                this.Listener?.Stop();
                 _serverThread.Abort();
             }
             catch (SocketException se)
@@ -446,6 +451,7 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
                 while (availableThreads == 0)
                 {
                     Thread.Sleep(100);
+                    ThreadPool.GetAvailableThreads(out availableThreads, out available2);
                 }
 
                 if (this.workQueuedEvent.WaitOne(500, true))

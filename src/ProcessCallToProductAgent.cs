@@ -39,8 +39,13 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
             string portNumber = strProductAgentCommand.Substring(strProductAgentCommand.IndexOf(ProductAgentTagName) + ProductAgentTagName.Length,
                              (strProductAgentCommand.IndexOf(ProductAgentEndTagName) - (strProductAgentCommand.IndexOf(ProductAgentTagName) + ProductAgentTagName.Length)));
 
-            // Non-numeric port text makes Convert.ToInt32 throw FormatException.
-            ProcessCallToProductAgent.TransferDataToProductAgent(strProductAgentCommand, Convert.ToInt32(portNumber));
+            // Non-numeric port text makes Convert.ToInt32 throw FormatException; a failed transfer
+            // throws too, with its code and message.
+            Result result = ProcessCallToProductAgent.TransferDataToProductAgent(strProductAgentCommand, Convert.ToInt32(portNumber));
+            if (result.OperationFailed)
+            {
+                throw new Exception(result.ReturnCodeWithMessage);
+            }
         }
 
         /// <summary>
@@ -82,7 +87,7 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
                 if (!CheckIfValidXML(result.ResultData))
                 {
                     LogClass.GeneralLog.WriteToLog(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1}", "--> Das xml war nicht valide!", result.ReturnCodeWithMessage), LogEventType.Err, 1024);
-                    return result;
+                    return new Result(Result.OperationResult.Failed, "Das xml war nicht valide!");
                 }
 
                 // A new success result carrying only the received data.

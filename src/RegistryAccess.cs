@@ -133,17 +133,17 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
             catch (ArgumentException ex)
             {
                 LogClass.GeneralLog.LogException(ex, 1009, false);
-                return string.Empty;
+                return ex.Message;
             }
             catch (SecurityException ex)
             {
                 LogClass.GeneralLog.LogException(ex, 1009, false);
-                return string.Empty;
+                return ex.Message;
             }
             catch (UnauthorizedAccessException ex)
             {
                 LogClass.GeneralLog.LogException(ex, 1009, false);
-                return string.Empty;
+                return ex.Message;
             }
             return string.Empty;
         }

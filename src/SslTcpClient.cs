@@ -59,6 +59,8 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
             string answer = string.Empty;
             byte[] inbuffer = new byte[4096];
             int bytes = -1;
+            // One decoder for all reads keeps a character split across two reads whole.
+            Decoder decoder = Encoding.UTF8.GetDecoder();       // Verwende UTF-8 Encoding
 
 
             do
@@ -66,8 +68,6 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
                 bytes = m_sslStream.Read(inbuffer, 0, inbuffer.Length);
                 LogClass.GeneralLog.WriteToLog(String.Format(CultureInfo.InvariantCulture,
                    "Lese Stream: {0} bytes", bytes));
-
-                Decoder decoder = Encoding.UTF8.GetDecoder();       // Verwende UTF-8 Encoding
 
                 // bereite Buffer für Ausgabe vor
                 char[] chars = new char[decoder.GetCharCount(inbuffer, 0, bytes)];

@@ -179,8 +179,8 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
                 // This method is public and can be called directly, so the host is checked again;
                 // here an empty name is rejected as well as null.
                 LogClass.GeneralLog.WriteToLog("target host is empty");
-                // Thrown before the try block, so it reaches the caller instead of becoming an
-                // empty reply.
+                // Thrown before the try block, so it reaches the caller without a connection
+                // attempt.
                 throw new Exception(FAILURE_ARGUMENTEXCEPTION.ToString(System.Globalization.CultureInfo.CurrentCulture));
             }
 
@@ -200,13 +200,13 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
             }
             catch (Exception ex)
             {
-                // Any failure in connect, send or receive is logged and swallowed. The caller gets
-                // an empty string, so a failure cannot be told apart from an empty reply.
+                // Any failure in connect, send or receive is logged and passed on to the caller
+                // once the connection is closed, so it cannot be taken for an empty reply.
                 LogClass.GeneralLog.LogException(ex, (int)GAMessageCode.GENERAL_ERROR, false);              
                 // This may run after Connect failed partway, so Disconnect must cope with a null
                 // or half-built stream and client.
                 Disconnect();                
-                return String.Empty;
+                throw;
             }
         }
         #endregion Protected Tcp Handling methods

@@ -46,9 +46,9 @@ internal sealed class CSysaBexs : IDisposable
             GeneralLog.WriteToLog("<--");
             try
             {
-                // The socket is closed only while it is still connected; a socket that has already
-                // dropped is left as it is.
-                if ((this.m_workingSocket != null) && m_workingSocket.Connected)
+                // The socket is closed whether or not it is still connected, so a dropped connection
+                // or a failed connect attempt releases it too.
+                if (this.m_workingSocket != null)
                 {
                     this.m_workingSocket.Close();
                     m_workingSocket = null;
@@ -128,16 +128,16 @@ internal sealed class CSysaBexs : IDisposable
         }
         // get the header        
         byte[] registerAnswer = result.ResultObject as byte[];
-        if (registerAnswer == null)
+        if (registerAnswer == null || registerAnswer.Length != SYSABEX_HEADER_SIZE)
         {
-            GeneralLog.WriteToLog("der Empfangene Registrierungsheader ist NULL");
+            GeneralLog.WriteToLog("der Empfangene Registrierungsheader ist NULL oder zu kurz");
             return new Result(SYSABEX_FAILED_CONVERTING_REGISTRATION_ANSWER, string.Empty);     
         }
         Result headerResult = TransactionHeader.ParseRegisterHeader(registerAnswer);
         if (headerResult.OperationFailed)
         {
             GeneralLog.WriteToLog("--> Konnte den Header der Antwort auf die Registrierung nicht parsen");
-            return new Result(SYSABEX_RECEIVED_HEADER_HAS_WRONG_SIZE, result.ResultMessage);
+            return new Result(SYSABEX_RECEIVED_HEADER_HAS_WRONG_SIZE, headerResult.ResultMessage);
         }
         // A zero payload length in the registration answer is treated as a failed registration
         // rather than as an empty reply.
@@ -198,7 +198,7 @@ internal sealed class CSysaBexs : IDisposable
         if (headerResult.OperationFailed)
         {
             GeneralLog.WriteToLog("--> Header für die Konnte nicht geparsed werden");
-            return new Result(SYSABEX_CREATING_HEADER_FOR_TRANSACTION, result.ResultMessage);
+            return new Result(SYSABEX_CREATING_HEADER_FOR_TRANSACTION, headerResult.ResultMessage);
         }
         // jetzt frage ich nach der Laenge des Pakets        
         TransactionHeader.TransactionSocketHeader tsh = (TransactionHeader.TransactionSocketHeader)headerResult.ResultObject;
@@ -240,19 +240,10 @@ internal sealed class CSysaBexs : IDisposable
         byte[] workingBuffer;
         try
         {
-            // Requests up to 4096 bytes use one Receive call; larger ones go through
-            // ReceiveInChunks, which loops until the full count arrives or the peer closes.
-            if (LengthOfReceiveBuffer <= SYSABEX_DEFAULT_BUFFER_SIZE)
-            {
-                workingBuffer = new byte[LengthOfReceiveBuffer];
-                // A single Receive call may return fewer bytes than the buffer holds; the tail
-                // then stays zero and the count actually read is not kept.
-                this.m_workingSocket.Receive(workingBuffer, SocketFlags.None);
-            }
-            else
-            {
-                workingBuffer = ReceiveInChunks(LengthOfReceiveBuffer);
-            }
+            // ReceiveInChunks loops until the full count arrives or the peer closes, so bytes split
+            // across TCP segments arrive whole and a short read gives a shorter array, never a zero
+            // tail.
+            workingBuffer = ReceiveInChunks(LengthOfReceiveBuffer);
         }
         catch (SocketException soapex)
         {
@@ -289,7 +280,7 @@ internal sealed class CSysaBexs : IDisposable
         }
     }
 
-    private static ManualResetEvent dataReceived;
+    private ManualResetEvent dataReceived;
 
     internal class StateObject
     {
@@ -298,21 +289,21 @@ internal sealed class CSysaBexs : IDisposable
         internal byte[] buffer;
         internal Socket workSocket = null;
         internal StringBuilder sb = new StringBuilder();
+        // Keeps the first byte of a UTF-16 character whose bytes arrive in two reads.
+        internal Decoder decoder = Encoding.Unicode.GetDecoder();
     }
 
     private Result ReceiveMSGAsync(int lengthOfReceiveBuffer)
     {
         GeneralLog.WriteToLog(string.Format(CultureInfo.InvariantCulture , "<--  {0}", lengthOfReceiveBuffer));
-        // The event is static and replaced on each call, so only one asynchronous receive may run
-        // at a time across all instances; a second concurrent call would overwrite the event the
-        // first callback signals.
-        dataReceived = new ManualResetEvent(false);
-        // if Lengthofreceivebuffer = 0, we don't know the length,
-        //   got to set the default length !!
+        // A payload length of 0 is an empty message: nothing is read, so the next message stays
+        // in the socket.
         if (lengthOfReceiveBuffer == 0)
         {
-            lengthOfReceiveBuffer = SYSABEX_DEFAULT_BUFFER_SIZE;
+            return new Result(Result.OperationResult.Succeeded, string.Empty, string.Empty, null);
         }
+        // Each instance has its own event, so instances can receive on several threads at once.
+        dataReceived = new ManualResetEvent(false);
         // prepare the Buffer
         StateObject stateObj = new StateObject();
         stateObj.workSocket = m_workingSocket;        
@@ -324,10 +315,15 @@ internal sealed class CSysaBexs : IDisposable
         {            
             AsyncCallback callback = new AsyncCallback(ReceiveCallback);  
             m_workingSocket.BeginReceive(stateObj.buffer, 0, stateObj.buffer.Length, SocketFlags.None, callback, stateObj);          
-            // Blocks until the callback chain signals completion, end of stream or an error, so
-            // the asynchronous receive behaves like a synchronous one for the caller. Errors
-            // inside the callback are only logged and still return success with partial text.
-            dataReceived.WaitOne();
+            // Blocks until the callback chain signals completion, end of stream or an error, but
+            // no longer than the socket's receive timeout, which BeginReceive itself ignores.
+            if (!dataReceived.WaitOne(m_workingSocket.ReceiveTimeout > 0 ? m_workingSocket.ReceiveTimeout : Timeout.Infinite))
+            {
+                GeneralLog.WriteToLog("--> Zeitüberschreitung beim Empfangen");
+                return new Result(SYSABEX_MSG_RECEIVING_FAILED, "timeout");
+            }
+            // The callback chain has ended, so no callback signals the event any more.
+            dataReceived.Close();
             GeneralLog.WriteToLog(string.Format("habe bekommen: {0}", stateObj.sb));
         }
         catch (SocketException soapex)
@@ -337,10 +333,16 @@ internal sealed class CSysaBexs : IDisposable
             GeneralLog.WriteToLog("--> konnte buffer nicht empfangen");            
             return new Result(SYSABEX_MSG_RECEIVING_FAILED, soapex.ErrorCode + " " + soapex.Message);
         }
+        // An error or an early close in the callback chain leaves the payload short.
+        if (stateObj.alreadyReceivedBytes < stateObj.expectedBytes)
+        {
+            GeneralLog.WriteToLog("--> Nachricht unvollständig empfangen");
+            return new Result(SYSABEX_MSG_RECEIVING_FAILED, string.Format(CultureInfo.InvariantCulture, "{0} of {1} bytes", stateObj.alreadyReceivedBytes, stateObj.expectedBytes));
+        }
         return new Result(Result.OperationResult.Succeeded, string.Empty, stateObj.sb.ToString(), null);
     }
 
-    static void ReceiveCallback(IAsyncResult ar)
+    void ReceiveCallback(IAsyncResult ar)
     {
         GeneralLog.WriteToLog(string.Format("<--"));
         try
@@ -353,14 +355,16 @@ internal sealed class CSysaBexs : IDisposable
             {
                 state.alreadyReceivedBytes += bytesRead;
                     // There might be more data, so store the data received so far.
-                state.sb.Append(Encoding.Unicode.GetString(state.buffer,  0, bytesRead));
+                char[] chars = new char[state.decoder.GetCharCount(state.buffer, 0, bytesRead)];
+                state.decoder.GetChars(state.buffer, 0, bytesRead, chars, 0);
+                state.sb.Append(chars);
                 if (state.alreadyReceivedBytes < state.expectedBytes)
                 {
                     // The next read asks only for the remaining bytes. With expectedBytes 5000 and
                     // a 4096 buffer, the second read asks for 904.
                     int nextChunk = (int)Math.Min(state.buffer.Length, state.expectedBytes - state.alreadyReceivedBytes);
-                    // A fresh buffer is allocated for every chunk, so the decode above never sees
-                    // bytes left over from an earlier read.
+                    // A fresh buffer is allocated for every chunk; a byte left over from an odd-sized
+                    // read waits in the decoder.
                     state.buffer = new byte[state.buffer.Length];
                     handler.BeginReceive(state.buffer, 0, nextChunk, SocketFlags.None, new AsyncCallback(ReceiveCallback), state);
                 }
@@ -372,15 +376,15 @@ internal sealed class CSysaBexs : IDisposable
             else
             {
                 // A zero-byte read means the peer has closed, so the waiting caller is released
-                // with whatever text has arrived.
+                // and finds the payload short.
                 dataReceived.Set();
             }
                 }
         catch (SocketException exc)
         {
             GeneralLog.LogException(exc, 1003, false);
-            // Every exit path must set the event, otherwise ReceiveMSGAsync would block forever in
-            // WaitOne.
+            // Every exit path must set the event, otherwise ReceiveMSGAsync would wait until its
+            // timeout.
             dataReceived.Set(); // unblock the waiting sendreceive
                 }
         catch (Exception ex)

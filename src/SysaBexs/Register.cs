@@ -61,9 +61,10 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB.SysaBexs
                         using (BinaryWriter writer = new BinaryWriter(m, System.Text.Encoding.Unicode))
                         {
                             writer.Write(currentidentity.Name[i]);
-                            // Only the low byte of each UTF-16LE character is copied, and the high
-                            // byte stays zero, so 'A' becomes 0x41, 0x00.
+                            // Both bytes of each UTF-16LE character are copied, so 'A' becomes
+                            // 0x41, 0x00.
                             regbytes.szUserName[j] = m.ToArray()[0];
+                            regbytes.szUserName[j + 1] = m.ToArray()[1];
                             writer.Close();
                         }
                         m.Close();

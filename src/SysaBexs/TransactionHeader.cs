@@ -55,7 +55,7 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB.SysaBexs
             {
                 GeneralLog.LogException(ex, 1024, false);
                 GeneralLog.WriteToLog("<--");
-                return new Result(Result.OperationResult.Failed);
+                return new Result(Result.OperationResult.Failed, ex.Message);
             }
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Xml;
 using Xunit;
 
@@ -122,6 +123,58 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB.Tests
 
             Exception thrown = Assert.Throws<Exception>(() => ProcessCallToProductAgent.SendCommand(file));
             Assert.Equal("Port of product agent not provided", thrown.Message);
+        }
+
+        [Fact]
+        public void SendCommandToAProductAgentThatIsNotThereThrows()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, string.Format("<Transaction><Command Name=\"Sync\"/><PortOfProductAgent>{0}</PortOfProductAgent></Transaction>", Network.FreePort()));
+
+            Exception thrown = Assert.Throws<Exception>(() => ProcessCallToProductAgent.SendCommand(file));
+            Assert.StartsWith("(8)", thrown.Message);
+        }
+
+        [Fact]
+        public void ClientThatCannotConnectThrows()
+        {
+            using (NetTcpClient client = new NetTcpClient())
+            {
+                Assert.Throws<SocketException>(() => client.SendDataToHostAndReceiveAnswer("localhost", Network.FreePort(), "<Transaction/>"));
+            }
+        }
+
+        [Fact]
+        public void ClientsAreServedOnceTheThreadPoolHasFreeWorkersAgain()
+        {
+            int maxWorkers, maxIo, minWorkers, free;
+            ThreadPool.GetMaxThreads(out maxWorkers, out maxIo);
+            ThreadPool.GetMinThreads(out minWorkers, out free);
+            ManualResetEvent release = new ManualResetEvent(false);
+            try
+            {
+                Assert.True(ThreadPool.SetMaxThreads(minWorkers, maxIo));
+                for (ThreadPool.GetAvailableThreads(out free, out maxIo); free > 0; ThreadPool.GetAvailableThreads(out free, out maxIo))
+                {
+                    ManualResetEvent started = new ManualResetEvent(false);
+                    ThreadPool.QueueUserWorkItem(_ => { started.Set(); release.WaitOne(); });
+                    started.WaitOne();
+                }
+
+                WithListener(port =>
+                {
+                    Thread.Sleep(500);
+                    release.Set();
+                    ThreadPool.SetMaxThreads(maxWorkers, maxIo);
+
+                    Assert.NotNull(Network.Send(port, "<Transaction><Command Name=\"GetVersionInfo\"/></Transaction>"));
+                });
+            }
+            finally
+            {
+                release.Set();
+                ThreadPool.SetMaxThreads(maxWorkers, maxIo);
+            }
         }
     }
 }

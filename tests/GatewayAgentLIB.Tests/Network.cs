@@ -6,6 +6,7 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
 using System.Xml;
+using RalriNia.GatewayAgent.GatewayAgentLIB.SysaBexs;
 
 namespace RalriNia.GatewayAgent.GatewayAgentLIB.Tests
 {
@@ -63,5 +64,72 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB.Tests
         public int Port { get; private set; }
 
         public StringWriter Output { get; private set; }
+    }
+
+    /// <summary>
+    /// A product agent for one connection: it answers the registration and reads the transaction as the
+    /// stand-in does, then writes the test's reply and keeps the connection until the other side closes it.
+    /// </summary>
+    internal static class ScriptedAgent
+    {
+        internal static int Start(Action<NetworkStream> reply)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (TcpClient client = listener.AcceptTcpClient())
+                    {
+                        listener.Stop();
+                        NetworkStream stream = client.GetStream();
+                        Read(stream, BitConverter.ToInt32(Read(stream, 24), 0));
+                        Write(stream, Packet(new byte[24], 24));
+                        Read(stream, BitConverter.ToInt32(Read(stream, 24), 0));
+                        reply(stream);
+                        while (stream.Read(new byte[4096], 0, 4096) > 0)
+                        {
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }) { IsBackground = true }.Start();
+            return ((IPEndPoint)listener.LocalEndpoint).Port;
+        }
+
+        /// <summary>A header that announces <paramref name="announced"/> bytes, then the payload.</summary>
+        internal static byte[] Packet(byte[] payload, int announced)
+        {
+            byte[] header = (byte[])TransactionHeader.CreateTransactionHeaderForDataToSend(new byte[announced], 1).ResultObject;
+            return header.Concat(payload).ToArray();
+        }
+
+        internal static byte[] Packet(string text)
+        {
+            byte[] payload = SysaBexs.Helper.ConvertStringToUnicodeByteArray(text);
+            return Packet(payload, payload.Length);
+        }
+
+        internal static void Write(NetworkStream stream, byte[] bytes)
+        {
+            stream.Write(bytes, 0, bytes.Length);
+        }
+
+        private static byte[] Read(NetworkStream stream, int length)
+        {
+            byte[] buffer = new byte[length];
+            for (int read = 0, got; read < length; read += got)
+            {
+                got = stream.Read(buffer, read, length - read);
+                if (got == 0)
+                {
+                    throw new EndOfStreamException();
+                }
+            }
+            return buffer;
+        }
     }
 }

@@ -26,5 +26,11 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB.Tests
             Assert.Equal(int.Parse(Resources.DefaultGatewayAgentPort), SettingsClass.GatewayAgentPort);
             Assert.Equal(Resources.DefaultGatewayAgentPort, RegistryAccess.ReadFromRegistry(Resources.GatewayAgentPortRegKeyName));
         }
+
+        [Fact]
+        public void FailedWriteReturnsItsMessage()
+        {
+            Assert.NotEqual(string.Empty, RegistryAccess.WriteToRegistry(new string('v', 16384), "written"));
+        }
     }
 }

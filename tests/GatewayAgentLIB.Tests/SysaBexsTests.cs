@@ -1,8 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Security.Principal;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using RalriNia.GatewayAgent.GatewayAgentLIB.SysaBexs;
 using Xunit;
 
@@ -38,6 +41,106 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB.Tests
             Assert.Equal((uint)sidBytes.Length, BitConverter.ToUInt32(packet, 20));
             Assert.Equal(Environment.UserName, Encoding.Unicode.GetString(packet, 24, 200).TrimEnd('\0'));
             Assert.Equal(sidBytes, packet.Skip(224));
+        }
+
+        private const string Reply = "<Transaction><ReturnCode>0</ReturnCode></Transaction>";
+
+        private static Result Transfer(Action<NetworkStream> reply)
+        {
+            SettingsClass.SocketTimeout = 2000;
+            return ProcessCallToProductAgent.TransferDataToProductAgent("<Transaction><Command Name=\"Sync\"/></Transaction>", ScriptedAgent.Start(reply));
+        }
+
+        private static CSysaBexs Connected(int port)
+        {
+            SettingsClass.SocketTimeout = 2000;
+            CSysaBexs soc = new CSysaBexs();
+            soc.Connect("localhost", port);
+            soc.SendMSG("<Transaction><Command Name=\"Sync\"/></Transaction>");
+            return soc;
+        }
+
+        [Theory]
+        [InlineData(1)]
+        [InlineData(24 + 3)]
+        public void ReplySplitInsideTheHeaderOrACharacterArrivesWhole(int splitAt)
+        {
+            Result result = Transfer(stream =>
+            {
+                byte[] packet = ScriptedAgent.Packet(Reply);
+                stream.Write(packet, 0, splitAt);
+                Thread.Sleep(300);
+                stream.Write(packet, splitAt, packet.Length - splitAt);
+            });
+
+            Assert.True(result.OperationSucceeded, result.ResultMessage);
+            Assert.Equal(Reply, result.ResultData);
+        }
+
+        [Fact]
+        public void ReplyThatIsNotXmlFails()
+        {
+            Assert.True(Transfer(stream => ScriptedAgent.Write(stream, ScriptedAgent.Packet("no xml"))).OperationFailed);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ReplyCutShortFailsWhetherTheAgentClosesOrStalls(bool agentCloses)
+        {
+            int port = ScriptedAgent.Start(stream =>
+            {
+                ScriptedAgent.Write(stream, ScriptedAgent.Packet(Encoding.Unicode.GetBytes(Reply), 200));
+                if (agentCloses)
+                {
+                    stream.Close();
+                }
+            });
+
+            Task<Result> receive = Task.Run(() =>
+            {
+                using (CSysaBexs soc = Connected(port))
+                {
+                    return soc.ReceiveData();
+                }
+            });
+
+            Assert.True(receive.Wait(10000), "no result after the timeout");
+            Assert.True(receive.Result.OperationFailed);
+        }
+
+        [Fact]
+        public void EmptyReplyLeavesTheNextOneUnread()
+        {
+            int port = ScriptedAgent.Start(stream => ScriptedAgent.Write(stream, ScriptedAgent.Packet(new byte[0], 0).Concat(ScriptedAgent.Packet(Reply)).ToArray()));
+
+            using (CSysaBexs soc = Connected(port))
+            {
+                Result empty = soc.ReceiveData();
+                Result next = soc.ReceiveData();
+
+                Assert.True(empty.OperationSucceeded, empty.ResultMessage);
+                Assert.Equal(string.Empty, empty.ResultData);
+                Assert.Equal(Reply, next.ResultData);
+            }
+        }
+
+        [Fact]
+        public void TransfersAtTheSameTimeEachGetTheirOwnReply()
+        {
+            Task<Result> slow = Task.Run(() => Transfer(stream =>
+            {
+                byte[] packet = ScriptedAgent.Packet("<Slow/>");
+                stream.Write(packet, 0, 24);
+                Thread.Sleep(800);
+                stream.Write(packet, 24, packet.Length - 24);
+            }));
+            Thread.Sleep(300);
+
+            Result fast = Transfer(stream => ScriptedAgent.Write(stream, ScriptedAgent.Packet("<Fast/>")));
+
+            Assert.Equal("<Fast/>", fast.ResultData);
+            Assert.Equal("<Slow/>", slow.Result.ResultData);
         }
     }
 }

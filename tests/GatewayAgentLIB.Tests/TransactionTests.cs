@@ -76,5 +76,20 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB.Tests
             Exception thrown = Assert.Throws<Exception>(() => new Transaction("<Answer><Command Name=\"Sync\"/></Answer>"));
             Assert.Equal("transaction Node is Missing!", thrown.Message);
         }
+
+        [Fact]
+        public void GetDataReturnDataSplitsJobsAndReportsWhetherParsedOrRead()
+        {
+            XmlDocument reply = new XmlDocument();
+            reply.LoadXml("<Transaction><Command Name=\"GetData\"/><ReturnData><Job Name=\"a\"/><Report Name=\"r\"/><Job Name=\"b\"/></ReturnData></Transaction>");
+            GetDataReturnData read = new GetDataReturnData();
+            read.createObjectFromXML(reply.SelectSingleNode("/Transaction/ReturnData"));
+
+            foreach (GetDataReturnData data in new[] { (GetDataReturnData)new Transaction(reply.OuterXml).ReturnData, read })
+            {
+                Assert.Equal(new[] { "<Job Name=\"a\" />", "<Job Name=\"b\" />" }, data.GetJobsOrReportXMLStrings(true));
+                Assert.Equal(new[] { "<Report Name=\"r\" />" }, data.GetJobsOrReportXMLStrings(false));
+            }
+        }
     }
 }

@@ -93,9 +93,8 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB.Xml.ReturnData
        /// <param name="node">node as XML node</param>
         internal override void createObjectFromXML(XmlNode node)
         {
-            // InnerText keeps only text content, so child element tags are lost, unlike the
-            // constructor, which keeps OuterXml.
-            m_ObjectAsXMLString = node.InnerText;       
+            // OuterXml keeps the element markup, as the constructor does.
+            m_ObjectAsXMLString = node.OuterXml;       
         }
 
        /// <summary>
