@@ -86,7 +86,7 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB.Tests
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public void ReplyCutShortFailsWhetherTheAgentClosesOrStalls(bool agentCloses)
+        public async Task ReplyCutShortFailsWhetherTheAgentClosesOrStalls(bool agentCloses)
         {
             int port = ScriptedAgent.Start(stream =>
             {
@@ -105,8 +105,8 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB.Tests
                 }
             });
 
-            Assert.True(receive.Wait(10000), "no result after the timeout");
-            Assert.True(receive.Result.OperationFailed);
+            Assert.Same(receive, await Task.WhenAny(receive, Task.Delay(10000)));
+            Assert.True((await receive).OperationFailed);
         }
 
         [Fact]
@@ -126,7 +126,7 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB.Tests
         }
 
         [Fact]
-        public void TransfersAtTheSameTimeEachGetTheirOwnReply()
+        public async Task TransfersAtTheSameTimeEachGetTheirOwnReply()
         {
             Task<Result> slow = Task.Run(() => Transfer(stream =>
             {
@@ -140,7 +140,7 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB.Tests
             Result fast = Transfer(stream => ScriptedAgent.Write(stream, ScriptedAgent.Packet("<Fast/>")));
 
             Assert.Equal("<Fast/>", fast.ResultData);
-            Assert.Equal("<Slow/>", slow.Result.ResultData);
+            Assert.Equal("<Slow/>", (await slow).ResultData);
         }
     }
 }
