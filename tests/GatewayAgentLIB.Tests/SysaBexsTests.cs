@@ -13,6 +13,14 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB.Tests
 {
     public class SysaBexsTests
     {
+        private const string Request = "<Transaction><Command Name=\"Sync\"/></Transaction>";
+        private const string Reply = "<Transaction><ReturnCode>0</ReturnCode></Transaction>";
+
+        public SysaBexsTests()
+        {
+            SettingsClass.SocketTimeout = 2000;
+        }
+
         [Fact]
         public void HeaderBuiltForAPayloadParsesBackToItsLengthAndType()
         {
@@ -43,20 +51,16 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB.Tests
             Assert.Equal(sidBytes, packet.Skip(224));
         }
 
-        private const string Reply = "<Transaction><ReturnCode>0</ReturnCode></Transaction>";
-
         private static Result Transfer(Action<NetworkStream> reply)
         {
-            SettingsClass.SocketTimeout = 2000;
-            return ProcessCallToProductAgent.TransferDataToProductAgent("<Transaction><Command Name=\"Sync\"/></Transaction>", ScriptedAgent.Start(reply));
+            return ProcessCallToProductAgent.TransferDataToProductAgent(Request, ScriptedAgent.Start(reply));
         }
 
         private static CSysaBexs Connected(int port)
         {
-            SettingsClass.SocketTimeout = 2000;
             CSysaBexs soc = new CSysaBexs();
             soc.Connect("localhost", port);
-            soc.SendMSG("<Transaction><Command Name=\"Sync\"/></Transaction>");
+            soc.SendMSG(Request);
             return soc;
         }
 
