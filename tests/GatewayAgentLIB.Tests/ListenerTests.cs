@@ -147,14 +147,14 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB.Tests
         [Fact]
         public void ClientsAreServedOnceTheThreadPoolHasFreeWorkersAgain()
         {
-            int maxWorkers, maxIo, minWorkers, free;
+            int maxWorkers, maxIo, minWorkers, free, unused;
             ThreadPool.GetMaxThreads(out maxWorkers, out maxIo);
-            ThreadPool.GetMinThreads(out minWorkers, out free);
+            ThreadPool.GetMinThreads(out minWorkers, out unused);
             ManualResetEvent release = new ManualResetEvent(false);
             try
             {
                 Assert.True(ThreadPool.SetMaxThreads(minWorkers, maxIo));
-                for (ThreadPool.GetAvailableThreads(out free, out maxIo); free > 0; ThreadPool.GetAvailableThreads(out free, out maxIo))
+                for (ThreadPool.GetAvailableThreads(out free, out unused); free > 0; ThreadPool.GetAvailableThreads(out free, out unused))
                 {
                     ManualResetEvent started = new ManualResetEvent(false);
                     ThreadPool.QueueUserWorkItem(_ => { started.Set(); release.WaitOne(); });
