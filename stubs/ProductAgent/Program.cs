@@ -57,7 +57,7 @@ namespace RalriNia.GatewayAgent.ProductAgent
             WritePacket(stream, Helper.ConvertStringToUnicodeByteArray(new Transaction(0, message, transaction.Command).ToString()), MessageTypeUser);
         }
 
-        private static byte[] ReadPacket(Stream stream)
+        internal static byte[] ReadPacket(Stream stream)
         {
             byte[] header = ReadExactly(stream, HeaderSize);
             TransactionHeader.TransactionSocketHeader parsed = (TransactionHeader.TransactionSocketHeader)TransactionHeader.ParseRegisterHeader(header).ResultObject;

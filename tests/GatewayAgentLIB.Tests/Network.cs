@@ -84,9 +84,9 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB.Tests
                     {
                         listener.Stop();
                         NetworkStream stream = client.GetStream();
-                        Read(stream, BitConverter.ToInt32(Read(stream, 24), 0));
+                        ProductAgent.Program.ReadPacket(stream);
                         Write(stream, Packet(new byte[24], 24));
-                        Read(stream, BitConverter.ToInt32(Read(stream, 24), 0));
+                        ProductAgent.Program.ReadPacket(stream);
                         reply(stream);
                         while (stream.Read(new byte[4096], 0, 4096) > 0)
                         {
@@ -116,20 +116,6 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB.Tests
         internal static void Write(NetworkStream stream, byte[] bytes)
         {
             stream.Write(bytes, 0, bytes.Length);
-        }
-
-        private static byte[] Read(NetworkStream stream, int length)
-        {
-            byte[] buffer = new byte[length];
-            for (int read = 0, got; read < length; read += got)
-            {
-                got = stream.Read(buffer, read, length - read);
-                if (got == 0)
-                {
-                    throw new EndOfStreamException();
-                }
-            }
-            return buffer;
         }
     }
 }
