@@ -74,11 +74,8 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
         /// <returns>Returns the regitry key</returns>
         public static RegistryKey GetRegistryKey(string keyToFind)
         {
-            RegistryKey rk;
             // Opens read-only. Returns null when the key does not exist.
-            rk = Registry.LocalMachine.OpenSubKey(string.Format(CultureInfo.CurrentCulture, @"{0}\{1}\{2}.0\{3}", "Software", Resources.PublisherRegistryPath, Constants.MajorEntryAssemblyVersion, keyToFind));
-
-            return rk;
+            return Registry.LocalMachine.OpenSubKey(string.Format(CultureInfo.CurrentCulture, @"{0}\{1}\{2}.0\{3}", "Software", Resources.PublisherRegistryPath, Constants.MajorEntryAssemblyVersion, keyToFind));
         }
 
         /// <summary>

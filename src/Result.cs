@@ -205,11 +205,9 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB {
         }
         /// <summary>Returns a string containing the Result, ResultMessage, ResultObject and ResultData values.</summary>
         public virtual new string ToString() {
-            string loc1;
             // Invariant culture keeps the layout stable; the enum is written by name, and a null
             // result object shows as empty text.
-            loc1 = string.Format(System.Globalization.CultureInfo.InvariantCulture, "Result: {0}\nResultMessage: {1}\nResultObject: {2}\nResultData: {3}", m_Result, m_ResultMessage, m_ResultObject, m_ResultData);
-            return loc1;
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "Result: {0}\nResultMessage: {1}\nResultObject: {2}\nResultData: {3}", m_Result, m_ResultMessage, m_ResultObject, m_ResultData);
         }
         /// <summary>Values that Indicates if the operation was successfull or if any warnings occurred. </summary>
         public enum OperationResult {
