@@ -173,7 +173,7 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
             /// <returns>ob erfolgreich</returns>
             private static bool SendAnswerBackToClient(TcpClient client, string DataToSendBackToCaller)
             {
-                bool error;
+                bool succeeded;
 
                 try
                 {
@@ -190,20 +190,20 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
                     }
 
                     LogClass.GeneralLog.WriteToLog("-->", LogEventType.Aud);
-                    error = true;
+                    succeeded = true;
                 }
                 catch (SocketException se)
                 {
                     LogClass.GeneralLog.LogException(se, 1004);
-                    error = false;
+                    succeeded = false;
                 }
                 catch (Exception ex)
                 {
                     LogClass.GeneralLog.LogException(ex, 1004);
-                    error = false;
+                    succeeded = false;
                 }
 
-                return error;
+                return succeeded;
             }
 
             /// <summary>
@@ -221,13 +221,13 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
                 catch (Exception ex)
                 {
                     LogClass.GeneralLog.LogException(ex, 0);
-                    return new Transaction(999, ex.Message, transaction.Command).ToString();
+                    return new Transaction((int)Report.ReportReturnCode.GatewayAgentFailure, ex.Message, transaction.Command).ToString();
                 }
                 
                 Result dataFromProductAgent;
                 try
                 {
-                    LogClass.GeneralLog.WriteToLog(string.Format(CultureInfo.InvariantCulture, "<-- ", ""), LogEventType.Aud);
+                    LogClass.GeneralLog.WriteToLog("<-- ", LogEventType.Aud);
                     if (transaction.ReturnCode < 0)
                     {
                         LogClass.GeneralLog.WriteToLog(
@@ -253,7 +253,7 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
                     if (dataFromProductAgent.OperationFailed)
                     {
                         LogClass.GeneralLog.WriteToLog("Netzwerktechnsich ist etwas schiefgelaufen. -->");
-                        return new Transaction(998, string.Format(CultureInfo.InvariantCulture, "{0}.{1}", dataFromProductAgent.ResultCode, dataFromProductAgent.ResultMessage),    transaction.Command).ToString();
+                        return new Transaction((int)Report.ReportReturnCode.ProductAgentFailure, string.Format(CultureInfo.InvariantCulture, "{0}.{1}", dataFromProductAgent.ResultCode, dataFromProductAgent.ResultMessage),    transaction.Command).ToString();
                     }
 
                     LogClass.GeneralLog.WriteToLog("Netzwerktechnsich hat alles geklappt.");
@@ -261,7 +261,7 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
                 catch (Exception ex)
                 {
                     LogClass.GeneralLog.LogException(ex, 700);
-                    return new Transaction(999, ex.Message, transaction.Command).ToString();
+                    return new Transaction((int)Report.ReportReturnCode.GatewayAgentFailure, ex.Message, transaction.Command).ToString();
                 }
 
                 return dataFromProductAgent.ResultData;
@@ -357,7 +357,7 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
                 while (true)
                 {
                     TcpClient connectedClient = null;
-                    bool clientIdAcceptedSuccessfull = false;
+                    bool clientAccepted = false;
                     try
                     {
                         while (!this.Listener.Pending())
@@ -380,7 +380,7 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
                         LogClass.GeneralLog.WriteToLog(string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", "neuer client mit der IP ", connectedClient.Client.RemoteEndPoint, " hat sich verbunden"), LogEventType.Aud);
                         // Stelle die angenommene Clientanfrage zurück vor die Warteschlange und übergebe sie an die ASync Arbeitsroutine.
                         ThreadPool.QueueUserWorkItem(AcceptClient, connectedClient);
-                        clientIdAcceptedSuccessfull = true;
+                        clientAccepted = true;
                     }
                     catch (SocketException e)
                     {
@@ -388,7 +388,7 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
                     }
                     finally
                     {
-                        if (clientIdAcceptedSuccessfull == false && connectedClient != null && connectedClient.Connected)
+                        if (clientAccepted == false && connectedClient != null && connectedClient.Connected)
                         {
                             LogClass.GeneralLog.WriteToLog(string.Format(CultureInfo.InvariantCulture, "{0} {1}", "Schließe Client ", connectedClient.Client.RemoteEndPoint), LogEventType.Aud);
                             connectedClient.Close();
@@ -444,14 +444,14 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
             while (this.stop == false)
             {
                 int availableThreads;
-                int available2;
+                int availableCompletionPortThreads;
 
-                ThreadPool.GetAvailableThreads(out availableThreads, out available2);
+                ThreadPool.GetAvailableThreads(out availableThreads, out availableCompletionPortThreads);
 
                 while (availableThreads == 0)
                 {
                     Thread.Sleep(100);
-                    ThreadPool.GetAvailableThreads(out availableThreads, out available2);
+                    ThreadPool.GetAvailableThreads(out availableThreads, out availableCompletionPortThreads);
                 }
 
                 if (this.workQueuedEvent.WaitOne(500, true))
