@@ -111,10 +111,10 @@ internal sealed class CSysaBexs : IDisposable
             GeneralLog.WriteToLog(string.Format(CultureInfo.InvariantCulture, "--> {0}", "Registrierungspaket konnte nicht erstellt werden"));
             return new Result(SYSABEX_CREATING_REGISTRATION_FAILED, result.ResultMessage); 
         }
-        byte[] registIRobot = (byte[])result.ResultObject;
+        byte[] registrationPacket = (byte[])result.ResultObject;
 
         // send the object to the server
-        result = this.SendMSG(registIRobot, 82);
+        result = this.SendMSG(registrationPacket, 82);
         if (result.OperationFailed)
         {
             GeneralLog.WriteToLog(string.Format(CultureInfo.InvariantCulture, "--> {0}", "Registrierungspaket konnte nicht gesendet werden"));
@@ -245,11 +245,11 @@ internal sealed class CSysaBexs : IDisposable
             // tail.
             workingBuffer = ReceiveInChunks(LengthOfReceiveBuffer);
         }
-        catch (SocketException soapex)
+        catch (SocketException socketException)
         {
-            GeneralLog.LogException(soapex, 1003, false);
+            GeneralLog.LogException(socketException, 1003, false);
             GeneralLog.WriteToLog("--> konnte buffer nicht empfangen");
-            return new Result(SYSABEX_MSG_RECEIVING_FAILED, soapex.ErrorCode + " " + soapex.Message);
+            return new Result(SYSABEX_MSG_RECEIVING_FAILED, socketException.ErrorCode + " " + socketException.Message);
         }
         return new Result(Result.OperationResult.Succeeded, string.Empty, string.Empty,  workingBuffer);
     }
@@ -326,12 +326,12 @@ internal sealed class CSysaBexs : IDisposable
             dataReceived.Close();
             GeneralLog.WriteToLog(string.Format("habe bekommen: {0}", stateObj.sb));
         }
-        catch (SocketException soapex)
+        catch (SocketException socketException)
         {
             dataReceived.Set();
-            GeneralLog.LogException(soapex, 1003, false);
+            GeneralLog.LogException(socketException, 1003, false);
             GeneralLog.WriteToLog("--> konnte buffer nicht empfangen");            
-            return new Result(SYSABEX_MSG_RECEIVING_FAILED, soapex.ErrorCode + " " + soapex.Message);
+            return new Result(SYSABEX_MSG_RECEIVING_FAILED, socketException.ErrorCode + " " + socketException.Message);
         }
         // An error or an early close in the callback chain leaves the payload short.
         if (stateObj.alreadyReceivedBytes < stateObj.expectedBytes)
@@ -466,12 +466,12 @@ internal sealed class CSysaBexs : IDisposable
             MsgToSend.CopyTo(sendBuffer, headerToSend.Length);
             m_workingSocket.Send(sendBuffer, SocketFlags.None);            
         }
-        catch (SocketException soapex)
+        catch (SocketException socketException)
         {
-            GeneralLog.LogException(soapex, 1004, false);
+            GeneralLog.LogException(socketException, 1004, false);
             GeneralLog.WriteToLog("-->");
             result.ResultCode = SYSABEX_MSG_SENDING_FAILED;
-            result.ResultMessage = soapex.ErrorCode + " " + soapex.Message;
+            result.ResultMessage = socketException.ErrorCode + " " + socketException.Message;
         }
         catch (Exception ex)
         {
