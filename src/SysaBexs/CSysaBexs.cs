@@ -70,7 +70,7 @@ internal sealed class CSysaBexs : IDisposable
     internal Result Connect(string host, int port)
     {
 
-        RalriNia.GatewayAgent.Utils.LogClass.GeneralLog.WriteToLog(string.Format(CultureInfo.InvariantCulture, "<-- {0} {1}", host, port));
+        GeneralLog.WriteToLog(string.Format(CultureInfo.InvariantCulture, "<-- {0} {1}", host, port));
         try
         {
             this.m_workingSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
@@ -83,7 +83,7 @@ internal sealed class CSysaBexs : IDisposable
             this.m_workingSocket.Connect(host, port);
             if (m_workingSocket.Connected == false)
             {
-                GeneralLog.WriteToLog(string.Format("Verbindung fehlgeschlagen"));
+                GeneralLog.WriteToLog("Verbindung fehlgeschlagen");
                 return new Result(SYSABEX_CONNECTION_FAILED, string.Empty);     
             }
         }
@@ -99,7 +99,7 @@ internal sealed class CSysaBexs : IDisposable
         {
             return result;
         }
-        GeneralLog.WriteToLog(string.Format("<--"));
+        GeneralLog.WriteToLog("<--");
         return new Result(Result.OperationResult.Succeeded);
     }
 
@@ -114,7 +114,7 @@ internal sealed class CSysaBexs : IDisposable
         byte[] registrationPacket = (byte[])result.ResultObject;
 
         // send the object to the server
-        result = this.SendMSG(registrationPacket, 82);
+        result = this.SendMSG(registrationPacket, MSGTYPE_REGISTER | MSGTYPE_QUESTION | MSGTYPE_SYS);
         if (result.OperationFailed)
         {
             GeneralLog.WriteToLog(string.Format(CultureInfo.InvariantCulture, "--> {0}", "Registrierungspaket konnte nicht gesendet werden"));
@@ -146,7 +146,7 @@ internal sealed class CSysaBexs : IDisposable
             GeneralLog.WriteToLog("--> der Empfangene Header der Registrierungs Antwort  antwort hat die länge 0!");
             return new Result(SYSABEX_FAILED_CONVERTING_REGISTRATION_ANSWER, string.Empty);
         }
-        long registerPayloadLength = (long)((TransactionHeader.TransactionSocketHeader)headerResult.ResultObject).PacketLength;
+        long registerPayloadLength = ((TransactionHeader.TransactionSocketHeader)headerResult.ResultObject).PacketLength;
         // PacketLength is widened to long first, so values above int.MaxValue are rejected here
         // instead of wrapping negative in the int cast.
         if (registerPayloadLength < 0 || registerPayloadLength > int.MaxValue)
@@ -170,7 +170,7 @@ internal sealed class CSysaBexs : IDisposable
     /// <returns></returns>
     internal Result ReceiveData()
     {
-        GeneralLog.WriteToLog(string.Format("<--"));
+        GeneralLog.WriteToLog("<--");
         Result result = ReceiveMSG(SYSABEX_HEADER_SIZE);
         // this is the length we have to receive
         // 1. the header
@@ -202,7 +202,7 @@ internal sealed class CSysaBexs : IDisposable
         }
         // jetzt frage ich nach der Laenge des Pakets        
         TransactionHeader.TransactionSocketHeader tsh = (TransactionHeader.TransactionSocketHeader)headerResult.ResultObject;
-        long packetLength = (long)tsh.PacketLength;
+        long packetLength = tsh.PacketLength;
         // Same range check as in registration: the payload length must fit in an int before
         // ReceiveMSGAsync can allocate for it.
         if (packetLength < 0 || packetLength > int.MaxValue)
@@ -344,7 +344,7 @@ internal sealed class CSysaBexs : IDisposable
 
     void ReceiveCallback(IAsyncResult ar)
     {
-        GeneralLog.WriteToLog(string.Format("<--"));
+        GeneralLog.WriteToLog("<--");
         try
         {
             StateObject state = (StateObject)ar.AsyncState;
@@ -405,7 +405,7 @@ internal sealed class CSysaBexs : IDisposable
         // zunächst umcodieren, da sonst die Umlaute falsch stehen!!!!!
         // erstmal alles in ein byte-feld holen!!
 
-        byte[] byteArray = new byte[msgToSend.ToCharArray().Length];
+        byte[] byteArray = new byte[msgToSend.Length];
         int i = 0;
         foreach(char cha in msgToSend)
         {
@@ -441,8 +441,8 @@ internal sealed class CSysaBexs : IDisposable
         
         if (MSGTYPE == 0)
         {
-            // Type 0 stands for the default user question, 17 = 0x10 + 0x1 (QUESTION and USER).
-            MSGTYPE = 17;
+            // Type 0 stands for the default user question.
+            MSGTYPE = MSGTYPE_QUESTION | MSGTYPE_USER;
         }
 
         // get the header for the transaction
