@@ -39,7 +39,6 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB.SysaBexs
                 regbytes.pPrivateKey = 0;
                 regbytes.pPublicKey = 0;
 
-                regbytes.wVersion = 1;
                 regbytes.wVersion = 0x1;
                 regbytes.wVersionCompatible = 0x1;
 
@@ -73,8 +72,8 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB.SysaBexs
                 }
                 LogClass.GeneralLog.WriteToLog(string.Format(System.Globalization.CultureInfo.InvariantCulture, "SID als byte array: {0}", regbytes.szUserName));
 
-                LogClass.GeneralLog.WriteToLog(string.Format(System.Globalization.CultureInfo.InvariantCulture, "Erstelle das zu sendende Byte array"));
-                byte[] connectBtye;
+                LogClass.GeneralLog.WriteToLog("Erstelle das zu sendende Byte array");
+                byte[] registrationPacket;
                 using (MemoryStream mem = new MemoryStream())
                 {
                     // Little-endian layout: 2+2+8+8+4 = 24 header bytes, then 200 name bytes, then
@@ -91,12 +90,12 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB.SysaBexs
                         writer.Write(regbytes.SID);
                         writer.Close();
                     }
-                    connectBtye = mem.ToArray();
-                    LogClass.GeneralLog.WriteToLog(string.Format(System.Globalization.CultureInfo.InvariantCulture, "Das zu sendende bytearray: {0}", connectBtye));
+                    registrationPacket = mem.ToArray();
+                    LogClass.GeneralLog.WriteToLog(string.Format(System.Globalization.CultureInfo.InvariantCulture, "Das zu sendende bytearray: {0}", registrationPacket));
                     mem.Close();
                 }
 
-                return new Result(Result.OperationResult.Succeeded, string.Empty, string.Empty, connectBtye);
+                return new Result(Result.OperationResult.Succeeded, string.Empty, string.Empty, registrationPacket);
             }
             catch (Exception ex)
             {
