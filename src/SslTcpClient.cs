@@ -104,7 +104,7 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
         {
             if (dataToSend == null)
             {
-                throw new Exception(64.ToString(CultureInfo.CurrentCulture));
+                throw new Exception(FAILURE_ARGUMENTEXCEPTION.ToString(CultureInfo.CurrentCulture));
             }
             // finalisiere meldung mit Endzeichen
             dataToSend = dataToSend + Resources.SslDataEnd;
@@ -150,7 +150,7 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
         {
             if (string.IsNullOrEmpty(targetHostName))
             {
-                throw new Exception(64.ToString(CultureInfo.CurrentCulture));
+                throw new Exception(FAILURE_ARGUMENTEXCEPTION.ToString(CultureInfo.CurrentCulture));
             }
             m_client = new TcpClient();
             try
@@ -181,7 +181,7 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
             {
                 LogClass.GeneralLog.LogException(e, 1006, false);
                 // Each failure is rethrown as a plain Exception whose message reads "message
-                // (code)". Authentication failures use FAILURE_AUTHENTICATE and all others use 8.
+                // (code)". Authentication failures use FAILURE_AUTHENTICATE and all others use FAILURE_CONNECTING.
                 // The original exception is not attached.
                 throw (new Exception(string.Format(CultureInfo.InvariantCulture, "{1} ({0})", FAILURE_AUTHENTICATE, e.Message)));
 
@@ -189,31 +189,31 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
             catch (System.Net.Sockets.SocketException e)
             {
                 LogClass.GeneralLog.LogException(e, 1006, false);
-                throw (new Exception(string.Format(CultureInfo.InvariantCulture, "{1} ({0})", 8, e.Message)));
+                throw (new Exception(string.Format(CultureInfo.InvariantCulture, "{1} ({0})", FAILURE_CONNECTING, e.Message)));
 
             }
             catch (System.NotSupportedException e)
             {
                 LogClass.GeneralLog.LogException(e, 1006, true);
-                throw (new Exception(string.Format(CultureInfo.InvariantCulture, "{1} ({0})", 8, e.Message)));
+                throw (new Exception(string.Format(CultureInfo.InvariantCulture, "{1} ({0})", FAILURE_CONNECTING, e.Message)));
 
             }
             catch (ObjectDisposedException e)
             {
                 LogClass.GeneralLog.LogException(e, 1006, true);
-                throw (new Exception(string.Format(CultureInfo.InvariantCulture, "{1} ({0})", 8, e.Message)));
+                throw (new Exception(string.Format(CultureInfo.InvariantCulture, "{1} ({0})", FAILURE_CONNECTING, e.Message)));
 
             }
             catch (ArgumentNullException e)
             {
                 LogClass.GeneralLog.LogException(e, 1006, true);
-                throw (new Exception(string.Format(CultureInfo.InvariantCulture, "{1} ({0})", 8, e.Message)));
+                throw (new Exception(string.Format(CultureInfo.InvariantCulture, "{1} ({0})", FAILURE_CONNECTING, e.Message)));
 
             }
             catch (SecurityException e)
             {
                 LogClass.GeneralLog.LogException(e, 1006, true);
-                throw (new Exception(string.Format(CultureInfo.InvariantCulture, "{1} ({0})", 8, e.Message)));
+                throw (new Exception(string.Format(CultureInfo.InvariantCulture, "{1} ({0})", FAILURE_CONNECTING, e.Message)));
             }
 
         }
