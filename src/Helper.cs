@@ -204,10 +204,10 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
         {
             // Looks at direct children only and uses the first match. Its InnerText is returned
             // even when empty.
-            XmlNode foundet = Helper.FindNodeByNameOneLevel(nodeName, node);
-            if (foundet == null)
+            XmlNode foundnode = Helper.FindNodeByNameOneLevel(nodeName, node);
+            if (foundnode == null)
                 return string.Empty;
-            return foundet.InnerText;
+            return foundnode.InnerText;
         }
 
         /// <summary>
@@ -412,7 +412,7 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
             string finalNodeValue = nodeValue ?? string.Empty;
             // The element is created with no namespace URI.
             XmlNode newNode = xmlDoc.CreateNode(XmlNodeType.Element, nodeName, string.Empty);
-            newNode.InnerText = forViewing ? finalNodeValue.ToString(CultureInfo.CurrentCulture) : finalNodeValue.ToString(CultureInfo.InvariantCulture);
+            newNode.InnerText = finalNodeValue;
             return newNode;
         }
 
@@ -433,7 +433,7 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
                 if (!string.IsNullOrEmpty(kvp.Value))
                 {
                     XmlAttribute attribute = xmlDoc.CreateAttribute(kvp.Key);
-                    attribute.Value = forViewing ? kvp.Value : kvp.Value;
+                    attribute.Value = kvp.Value;
                     newNode.Attributes.Append(attribute);
                 }
             }
