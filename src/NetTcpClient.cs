@@ -41,11 +41,11 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB
             resultOfOp.ResultOfOperation = Result.OperationResult.Succeeded;
 
             //for timeout
-            TimeSpan timeout = new TimeSpan(m_TimeOut + Environment.TickCount);
+            long deadline = m_TimeOut + Environment.TickCount;
 
-            // The deadline is a millisecond TickCount value held in the TimeSpan only as a number.
+            // The deadline is a millisecond TickCount value.
             // E.g. TickCount 1,000,000 plus a 5000 ms timeout means polling until 1,005,000.
-            while (Environment.TickCount < timeout.Ticks)
+            while (Environment.TickCount < deadline)
             {
                 // Polled every SleepTime ms rather than blocking, so detecting data can lag by up
                 // to 100 ms.
