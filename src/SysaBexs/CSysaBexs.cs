@@ -105,7 +105,7 @@ internal sealed class CSysaBexs : IDisposable
 
     private Result DoRegistration()
     {
-        Result result = Register.CreateRegisterPosition();
+        Result result = Register.CreateRegistrationPacket();
         if (result.OperationFailed)
         {
             GeneralLog.WriteToLog(string.Format(CultureInfo.InvariantCulture, "--> {0}", "Registrierungspaket konnte nicht erstellt werden"));

@@ -28,7 +28,7 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB.SysaBexs
             internal byte[] dummy;
         };
 
-        internal static Result CreateRegisterPosition()
+        internal static Result CreateRegistrationPacket()
         {
             LogClass.GeneralLog.WriteToLog("-->");
             try

@@ -40,7 +40,7 @@ namespace RalriNia.GatewayAgent.GatewayAgentLIB.Tests
             byte[] sidBytes = new byte[sid.BinaryLength];
             sid.GetBinaryForm(sidBytes, 0);
 
-            Result result = Register.CreateRegisterPosition();
+            Result result = Register.CreateRegistrationPacket();
 
             Assert.True(result.OperationSucceeded, result.ResultMessage);
             byte[] packet = (byte[])result.ResultObject;
